@@ -52,7 +52,7 @@ namespace AppServerClient.Tests
         private string GetRecords(string provider, int count, string commandText, object parametros)
         {
             int recsOut;
-            string filas = Encoding.UTF8.GetString((byte[])bridge.AS_GetRecords(provider, count, out recsOut, 0, commandText, ref parametros, ref ownerData));
+            string filas = Texto(bridge.AS_GetRecords(provider, count, out recsOut, 0, commandText, ref parametros, ref ownerData));
             Assert.Equal(filas == "" ? 0 : filas.Split('\n').Length, recsOut);
             Assert.Equal("", parametros);
             return filas;
