@@ -33,7 +33,7 @@ namespace AppServerStandIn
             usuario = user;
             clave = password;
             ServiceHost host = new ServiceHost(typeof(AppServerService));
-            host.AddServiceEndpoint(typeof(IAppServerService), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + port + "/KPnHissmWCF");
+            host.AddServiceEndpoint(typeof(IAppServerService), new NetTcpBinding(SecurityMode.Transport), "net.tcp://localhost:" + port + "/KPnHissmWCF");
             host.Open();
             return host;
         }

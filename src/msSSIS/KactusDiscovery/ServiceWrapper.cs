@@ -6,7 +6,7 @@ namespace KactusDiscovery
     {
         public ServiceWrapper(string server, string port)
         {
-            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress("net.tcp://" + server + ":" + port + "/KPnHissmWCF"));
+            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.Transport), new EndpointAddress("net.tcp://" + server + ":" + port + "/KPnHissmWCF"));
             Channel = factory.CreateChannel();
         }
 
