@@ -80,6 +80,9 @@ namespace AppServerClient.Tests
             Assert.Equal(0, bridge.ProgramLogin(new object[] { "admin", "secreto" }, out datos, out error));
             Assert.Equal(new object[] { "admin" }, datos);
             Assert.Equal("", error);
+            Reiniciar("secreto");
+            Assert.Equal(1, bridge.ProgramLogin(new object[] { "admin", "secreto" }, out datos, out error));
+            Assert.NotEqual("", error);
         }
 
         [Fact]

@@ -342,7 +342,7 @@ namespace AppServerClient
 
                     p_data_out = 0;
                     p_txtError = ex.Message;
-                    return 0;
+                    return 1;
                     
 
                 }
@@ -351,7 +351,7 @@ namespace AppServerClient
 
                     p_data_out = 0;
                     p_txtError = ex.Message;
-                    return 0;
+                    return 1;
 
                 }
                 catch (Exception ex)
