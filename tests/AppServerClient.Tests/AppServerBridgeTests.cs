@@ -3,9 +3,12 @@ namespace AppServerClient.Tests
     using System;
     using System.Net;
     using System.Net.Sockets;
+    using System.Reflection;
     using System.Runtime.InteropServices;
     using System.ServiceModel;
     using System.Text;
+    using System.Threading;
+    using System.Threading.Tasks;
     using AppServerStandIn;
     using Xunit;
 
@@ -150,13 +153,38 @@ namespace AppServerClient.Tests
         {
             Login("secreto");
             Sql("CREATE TABLE RECONEXION (A)");
-            Reiniciar("secreto");
-            int errores;
-            bridge.AS_ApplyUpdates("RECONEXION", Encoding.UTF8.GetBytes("1"), -1, out errores, ref ownerData);
-            Reiniciar("secreto");
-            Assert.Equal(new object[] { 1 }, Sql("INSERT INTO RECONEXION VALUES (2)"));
+            Sql("INSERT INTO RECONEXION VALUES (1), (2)");
             Reiniciar("secreto");
             Assert.Equal("1\n2", GetRecords("RECONEXION", -1, "", DBNull.Value));
+        }
+
+        // The stand-in keeps its database for two seconds, and the bridge waits one second for the reply:
+        // the server does the call, but only after the bridge has given it up.
+        private Task Retener()
+        {
+            ((IContextChannel)typeof(AppServerBridge).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bridge)).OperationTimeout = TimeSpan.FromSeconds(1);
+            object db = typeof(AppServerService).GetField("Db", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            ManualResetEvent retenida = new ManualResetEvent(false);
+            Task tarea = Task.Run(() => { lock (db) { retenida.Set(); Thread.Sleep(2000); } });
+            retenida.WaitOne();
+            return tarea;
+        }
+
+        [Fact]
+        public void EscrituraSinRespuestaATiempoNoSeRepite()
+        {
+            Login("secreto");
+            Sql("CREATE TABLE VENCIDA (A)");
+            int errores;
+            Task retenida = Retener();
+            Assert.StartsWith("System.TimeoutException", Assert.Throws<COMException>(() => bridge.AS_ApplyUpdates("VENCIDA", Encoding.UTF8.GetBytes("1"), -1, out errores, ref ownerData)).Message);
+            retenida.Wait();
+            retenida = Retener();
+            object salida;
+            string error;
+            Assert.StartsWith("System.TimeoutException", Assert.Throws<COMException>(() => bridge.EjecutarSQL(new object[] { "INSERT INTO VENCIDA VALUES (2)" }, out salida, out error)).Message);
+            retenida.Wait();
+            Assert.Equal(new object[] { "1", 2L }, Sql("SELECT A FROM VENCIDA"));
         }
 
         [Fact]

@@ -92,15 +92,7 @@ namespace AppServerClient
                 catch (TimeoutException ex)
                 {
                     InicializaServer();
-                    object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                    if (result == null)
-                    {
-                        return DBNull.Value;
-                    }
-                    else
-                    {
-                        return result;
-                    }
+                    throw new COMException(ex.GetType().FullName + Message);
                 }
                 catch (Exception ex)
                 {
@@ -608,11 +600,7 @@ namespace AppServerClient
             catch (TimeoutException ex)
             {
                 InicializaServer();
-                object[] pValues = (object[])pDataIN;
-                object[] parameters;
-                int result = com.EjecutarSQL(pValues, out parameters, out pStError);
-                pDataOUT = parameters;
-                return result;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
 
             }
 
