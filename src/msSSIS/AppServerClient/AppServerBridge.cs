@@ -17,8 +17,8 @@ namespace AppServerClient
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_server;
+        private string g_port;
 
         #region Constructor
 
@@ -31,7 +31,7 @@ namespace AppServerClient
         private void InicializaServer()
         {
 
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_server, g_port);
             int result = this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
 
             if (result == 1)
@@ -43,12 +43,12 @@ namespace AppServerClient
         }
         #endregion
         #region IAppServerBridge Members
-        public void Set_Appserver(string valueA,string valueB)
+        public void Set_Appserver(string server,string port)
         {
 
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
+            g_server = server;
+            g_port = port;
+            com = new ServiceWrapper<IAppServerService>(server, port).Channel;
             
         }
 

@@ -7,7 +7,7 @@ namespace AppServerClient
     [Guid("5500BE94-1274-4B9E-8AD5-1E5EB239A27F")]
     public interface IAppServerBridge
     {
-        void Set_Appserver(string valueA,string valueB);
+        void Set_Appserver(string server,string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
