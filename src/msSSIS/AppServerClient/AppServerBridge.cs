@@ -319,9 +319,9 @@ namespace AppServerClient
                         object[] p_Valores2;
 
 
-                        int result1 = com.ProgramLogin(p_valores, out p_Valores2, out p_txtError);
+                        int result = com.ProgramLogin(p_valores, out p_Valores2, out p_txtError);
                         p_data_out = p_Valores2;
-                        return result1;
+                        return result;
                     
                 }
                 catch (FaultException ex)
@@ -375,9 +375,9 @@ namespace AppServerClient
             try
             {
                 object[] pDataOUT2;
-                int result2 =  com.Generic(pvalores, out pDataOUT2);
+                int result =  com.Generic(pvalores, out pDataOUT2);
                 pDataOUT = pDataOUT2;
-                return result2;
+                return result;
             }
             catch (FaultException ex)
             {
@@ -406,8 +406,7 @@ namespace AppServerClient
         {
             try
             {
-                DateTime result = com.BuscarFechaServidor();
-                return result;
+                return com.BuscarFechaServidor();
             }
             catch (FaultException ex)
             {
@@ -511,8 +510,7 @@ namespace AppServerClient
             try
             {
                 object[] pValues = (object[])pDataIN;
-                int result3 = com.GenerarRMT(pValues);
-                return result3;
+                return com.GenerarRMT(pValues);
             }
             catch (FaultException ex)
             {
